@@ -1,5 +1,4 @@
 using Backstage.Core;
-using Backstage.Core.Table;
 using houtai.Core.Entity;
 using Newtonsoft.Json;
 using System;

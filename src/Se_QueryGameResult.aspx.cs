@@ -4,8 +4,6 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using MySql.Data.MySqlClient;
-using Common;
-using houtai.Md;
 using Backstage.Core;
 using Newtonsoft.Json;
 using houtai.Core.Handler;

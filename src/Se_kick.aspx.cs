@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
  using Backstage.Core;
+using Dapper;
 using MySql.Data.MySqlClient;
 using Newtonsoft.Json;
 using System.Web;

@@ -4,9 +4,8 @@ using System.Linq;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
+using Dapper;
 using MySql.Data.MySqlClient;
-using Common;
-using houtai.Md;
 using Backstage.Core;
 using Newtonsoft.Json;
 using houtai.Core.Handler;
@@ -143,8 +142,8 @@ namespace houtai
 
                             if (user != null)
                             {
-                                string sql2 = "select IgnoreWeiHu from data2 where Id=" + user.UserId;
-                                var ds3 = await MySqlHelper.ExecuteDatasetAsync(conn, sql2);
+                                string sqlWeiHu = "select IgnoreWeiHu from data2 where Id=" + user.UserId;
+                                var ds3 = await MySqlHelper.ExecuteDatasetAsync(conn, sqlWeiHu);
                                 if (ds3.Tables.Count > 0 && ds3.Tables[0].Rows.Count > 0)
                                 {
                                     if (!(ds3.Tables[0].Rows[0]["IgnoreWeiHu"] is DBNull))

@@ -1,6 +1,6 @@
 using Backstage.Core;
 using houtai.Core.Entity;
-using mmjj.util.Dapper;
+using Dapper;
 using MySql.Data.MySqlClient;
 using Newtonsoft.Json;
 using System;

@@ -7,6 +7,7 @@ using System.Web.UI.WebControls;
 using Backstage.Core;
 using Newtonsoft.Json;
 using System.Web.Script.Serialization;
+using Dapper;
 using MySql.Data.MySqlClient;
 using System.Data;
 

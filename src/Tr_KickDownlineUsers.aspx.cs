@@ -1,4 +1,5 @@
 using Backstage.Core;
+using Dapper;
 using MySql.Data.MySqlClient;
 using Newtonsoft.Json;
 using System;

@@ -6,7 +6,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 
 using MySql.Data.MySqlClient;
-using Common;
 using Backstage.Core;
  using System.Security.Cryptography;
 using Newtonsoft.Json;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Web;
 using System.Web.UI;
 using Backstage.Core;
+using Dapper;
 using MySql.Data.MySqlClient;
 using Newtonsoft.Json;
 using System.Web.Script.Serialization;

@@ -4,6 +4,7 @@ using System.Data;
 using System.Data.SqlClient;
 using MySql.Data.MySqlClient;
 using Backstage.Core;
+using FastMember;
 
 
 namespace houtai.Core

@@ -19,6 +19,7 @@ namespace Backstage.Core
         public string CB_METHOD_KEY { get; set; }
         public string CB_METHOD_IV { get; set; }
         public int Enable { get; set; }
+        public string GameList { get; set; }
     }
 
     /// <summary>
@@ -42,5 +43,36 @@ namespace Backstage.Core
         public int? BuildId { get; set; }
         public int? GroupId { get; set; }
         public int? MissionId { get; set; }
+    }
+
+    /// <summary>
+    /// Agent account: a User with the partner (Dc) it belongs to and its country.
+    /// </summary>
+    public class Agent : User
+    {
+        public string Dc { get; set; }
+        public string Country { get; set; }
+    }
+
+    /// <summary>
+    /// Player row of agent_user; UserId is the player's id in the game database.
+    /// </summary>
+    public class GameUser
+    {
+        public string Account { get; set; }
+        public string Dc { get; set; }
+        public long UserId { get; set; }
+        public string PaDaiLi { get; set; }
+        public string Country { get; set; }
+    }
+
+    /// <summary>
+    /// One game of a partner's game list; image is the icon URL without its language and ".png".
+    /// </summary>
+    public class GameListCfg
+    {
+        public int gType { get; set; }
+        public string image { get; set; }
+        public string name { get; set; }
     }
 }
