@@ -1,0 +1,1 @@
+<%@ Page Language="C#" Async="true" Inherits="houtai.Tr_QueryGameResult" %>
