@@ -44,7 +44,8 @@ NGINX
 nginx -c /tmp/houtai-nginx.conf
 
 for i in $(seq 1 60); do
-  curl -s -o /dev/null http://127.0.0.1:8080/Suggest.aspx && break
+  code=$(curl -s -o /dev/null -w '%{http_code}' http://127.0.0.1:8080/Suggest.aspx || true)
+  [ "$code" != 000 ] && [ "$code" != 502 ] && break
   sleep 1
 done
 echo "site on http://127.0.0.1:8080/"

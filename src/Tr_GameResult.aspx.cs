@@ -129,7 +129,7 @@ namespace houtai
                 {
                     int modeName = receiveData.gTypes;
                     string sql = "";
-                    string tableM = modeTables[receiveData.gTypes];
+                    string tableM = modeTables[modeIds.IndexOf(receiveData.gTypes.ToString())];
                     using (MySqlConnection conn = Utility.ObtainConn(gameconn3))
                     {
                         for (int i = 0; i < days; i++)
