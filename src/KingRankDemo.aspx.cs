@@ -68,7 +68,7 @@ namespace houtai
 					Utility.MessageWeb messageWeb = null;
 					if (Utility.ResultListNew.TryGetValue(sendMsgId, out messageWeb))
 					{
-						if (messageWeb.Result == "success")
+						if (JsonConvert.DeserializeObject<ReturnData>(messageWeb.Result).Msg == "success")
 						{
 							ReturnData getd = JsonConvert.DeserializeObject<ReturnData>(messageWeb.Result);
 							string iconStr = await Utility.GameKingDemoIcon(agent.CountryCode);
