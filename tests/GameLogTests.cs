@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Text.RegularExpressions;
 using houtai.Core;
 using Xunit;
 
@@ -10,7 +11,12 @@ namespace Tests
         [Fact]
         public void GameLogForPeople_shows_the_player_and_the_modes()
         {
-            string html = Site.Get("GameLogForPeople", "dh", new { action = 10, parent = "agent1", uid = "p1", lang = "th", gType = 2, seqNo = 7 });
+            // The screen's URL as Se_QueryGameResult gives it, x unescaped; one whose x holds a '+'.
+            long ts = Site.Now;
+            while (!Site.X("dh", new { action = 10, parent = "agent1", uid = "p1", lang = "th", gType = 2, seqNo = 7, ts }).Contains("+")) ts--;
+            string url = (string)Site.Json("Se_QueryGameResult", "dh", new { action = 10, parent = "agent1", uid = "p1", lang = "th", gType = 2, seqNo = 7, ts })["data"];
+            Assert.Contains("+", url);
+            string html = Site.Get(Regex.Replace(url, "^https?://[^/]+/", ""));
             Assert.Contains("<span id=\"accountSecond\">p1</span>", html);
             Assert.Contains("id=\"userId\" name=\"userId\" value=\"101\"", html);
             Assert.Contains("id=\"hid_lang\" name=\"hid_lang\" value=\"en-th\"", html);

@@ -79,7 +79,7 @@ namespace Backstage.Core
             {
                 aes.Key = Encoding.UTF8.GetBytes(key);
                 aes.IV = Encoding.UTF8.GetBytes(iv);
-                byte[] data = Convert.FromBase64String(x);
+                byte[] data = Convert.FromBase64String(x.Replace(' ', '+'));
                 return Encoding.UTF8.GetString(aes.CreateDecryptor().TransformFinalBlock(data, 0, data.Length));
             }
         }
