@@ -15,13 +15,16 @@ dotnet build "$root/stubs/AsyncPages/AsyncPages.csproj" -nologo -v q -o "$root/s
 dotnet build "$root/stubs/GameServer/GameServer.csproj" -nologo -v q -o "$root/stubs/bin"
 cp "$root/stubs/bin/AsyncPages.dll" "$root/src/bin/"
 
-pkill -f 'GameServer.exe' || true
-pkill -f 'fastcgi-mono-server4' || true
+for pid in /tmp/houtai-gameserver.pid /tmp/houtai-fastcgi.pid; do
+  [ -f $pid ] && kill "$(cat $pid)" 2>/dev/null || true
+done
 [ -f /tmp/houtai-nginx.pid ] && nginx -c /tmp/houtai-nginx.conf -s stop 2>/dev/null || true
 sleep 1
 
 nohup mono "$root/stubs/bin/GameServer.exe" ws://127.0.0.1:8095 >/tmp/houtai-gameserver.log 2>&1 &
+echo $! >/tmp/houtai-gameserver.pid
 nohup fastcgi-mono-server4 /applications=/:"$root/src" /socket=tcp:127.0.0.1:9000 >/tmp/houtai-fastcgi.log 2>&1 &
+echo $! >/tmp/houtai-fastcgi.pid
 
 cat >/tmp/houtai-nginx.conf <<NGINX
 pid /tmp/houtai-nginx.pid;
