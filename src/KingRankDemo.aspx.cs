@@ -68,9 +68,9 @@ namespace houtai
 					Utility.MessageWeb messageWeb = null;
 					if (Utility.ResultListNew.TryGetValue(sendMsgId, out messageWeb))
 					{
-						if (JsonConvert.DeserializeObject<ReturnData>(messageWeb.Result).Msg == "success")
+						ReturnData getd = JsonConvert.DeserializeObject<ReturnData>(messageWeb.Result);
+						if (getd.Msg == "success")
 						{
-							ReturnData getd = JsonConvert.DeserializeObject<ReturnData>(messageWeb.Result);
 							string iconStr = await Utility.GameKingDemoIcon(agent.CountryCode);
 							if (getd.StartTime != 0)
 							{
