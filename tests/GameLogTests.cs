@@ -12,9 +12,10 @@ namespace Tests
         public void GameLogForPeople_shows_the_player_and_the_modes()
         {
             // The screen's URL as Se_QueryGameResult gives it, x unescaped; one whose x holds a '+'.
-            long ts = Site.Now;
-            while (!Site.X("dh", new { action = 10, parent = "agent1", uid = "p1", lang = "th", gType = 2, seqNo = 7, ts }).Contains("+")) ts--;
-            string url = (string)Site.Json("Se_QueryGameResult", "dh", new { action = 10, parent = "agent1", uid = "p1", lang = "th", gType = 2, seqNo = 7, ts })["data"];
+            object request(long ts) => new { action = 10, parent = "agent1", uid = "p1", lang = "th", gType = 2, seqNo = 7, ts };
+            long stamp = Site.Now;
+            while (!Site.X("dh", request(stamp)).Contains("+")) stamp--;
+            string url = (string)Site.Json("Se_QueryGameResult", "dh", request(stamp))["data"];
             Assert.Contains("+", url);
             string html = Site.Get(Regex.Replace(url, "^https?://[^/]+/", ""));
             Assert.Contains("<span id=\"accountSecond\">p1</span>", html);

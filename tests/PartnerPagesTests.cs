@@ -67,7 +67,6 @@ namespace Tests
         [Fact]
         public void Query_game_result_pages_give_the_game_log_url()
         {
-            string x = Site.X("dh", new { action = 10, parent = "agent1", uid = "p1" });
             JObject se = Site.Json("Se_QueryGameResult", "dh", new { action = 10, parent = "agent1", uid = "p1" });
             Assert.Matches(@"/GameLogForPeople\.aspx\?x=.+&dc=dh$", (string)se["data"]);
             JObject tr = Site.Json("Tr_QueryGameResult", "dh", new { action = 8, parent = "agent1", uid = "p1" });
