@@ -30,6 +30,7 @@ namespace houtai
             var dc = data["dc"];
             var x = data["x"];
             TransCfg cfg = await Utility.FindTransCfg(dc);
+            if (cfg == null) return;
             var datarsa = Utility.AesDecryptBase64(x, cfg.AES_KEY, cfg.AES_IV);
             var obj5 = JsonConvert.DeserializeObject<ReceiveData5>(datarsa);
             bool isHacker = ((DateTime.Now.Subtract(Utility.FromUnixTime(obj5.ts))).TotalSeconds > 30);
@@ -45,12 +46,13 @@ namespace houtai
                 Agent agent = await Utility.FindAgent(obj5.parent);
                 if (agent == null || agent.Dc != dc) return;
                 ServerList coon = await Utility.ServerInfo(obj5.parent);
+                int sendMsgId;
                 lock (Utility.lockObj)
                 {
                     Utility.MsgId++;
+                    sendMsgId = Utility.MsgId;
                 }
-                int sendMsgId = Utility.MsgId;
-                string sendMsg = string.Format("actionid=3855&uid={0}&parent={1}&serialNo={2}&allCashOutFlag={3}&amount={4}&remark={5}&dc={6}&MsgId={7}", obj5.uid, obj5.parent, obj5.serialNo, obj5.allCashOutFlag, obj5.amount.ToString(), obj5.remark, dc, sendMsgId);
+                string sendMsg = string.Format("actionid=3855&uid={0}&parent={1}&serialNo={2}&allCashOutFlag={3}&amount={4}&remark={5}&dc={6}&MsgId={7}", Uri.EscapeDataString(obj5.uid ?? ""), Uri.EscapeDataString(obj5.parent ?? ""), Uri.EscapeDataString(obj5.serialNo ?? ""), Uri.EscapeDataString(obj5.allCashOutFlag ?? ""), obj5.amount.ToString(), Uri.EscapeDataString(obj5.remark ?? ""), dc, sendMsgId);
                 await Utility.SendWebSocket(sendMsgId.ToString(), coon.ClientServiceUrl, sendMsg, ProcessMessage1);
                 DateTime startTime = System.DateTime.Now;
                 while (true)

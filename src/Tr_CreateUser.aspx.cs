@@ -33,6 +33,7 @@ namespace houtai
             var dc = data["dc"];
             var x = data["x"];
             TransCfg cfg = await Utility.FindTransCfg(dc);
+            if (cfg == null) return;
             var datarsa = Utility.AesDecryptBase64(x, cfg.AES_KEY, cfg.AES_IV);
             var obj12 = JsonConvert.DeserializeObject<ReceiveData12>(datarsa);
             bool isHacker = ((DateTime.Now.Subtract(Utility.FromUnixTime(obj12.ts))).TotalSeconds > 30);
@@ -57,12 +58,13 @@ namespace houtai
                     uid = await Utility.AutoAccount(obj12.parent,8);
                 }
                 ServerList coon = await Utility.ServerInfo(obj12.parent);
+                int sendMsgId;
                 lock (Utility.lockObj)
                 {
                     Utility.MsgId++;
+                    sendMsgId = Utility.MsgId;
                 }
-                int sendMsgId = Utility.MsgId;
-                string sendMsg = string.Format("actionid=3916&uid={0}&parent={1}&credit_allocated={2}&name={3}&dc={4}&MsgId={5}&IP={6}", uid, obj12.parent, obj12.credit_allocated.ToString(), obj12.name, dc, sendMsgId, Utility.IPAddress);
+                string sendMsg = string.Format("actionid=3916&uid={0}&parent={1}&credit_allocated={2}&name={3}&dc={4}&MsgId={5}&IP={6}", Uri.EscapeDataString(uid ?? ""), Uri.EscapeDataString(obj12.parent ?? ""), obj12.credit_allocated.ToString(), Uri.EscapeDataString(obj12.name ?? ""), dc, sendMsgId, Utility.IPAddress);
                 await Utility.SendWebSocket(sendMsgId.ToString(), coon.ClientServiceUrl, sendMsg, ProcessMessage4);
                 DateTime startTime = System.DateTime.Now;
                 while (true)

@@ -41,7 +41,7 @@ namespace houtai
             {
                 List<object> data49 = new List<object>();
                 Agent agent = await Utility.FindAgent(obj49.parent);
-                if (agent.Dc != dc) return;
+                if (agent == null || agent.Dc != dc) return;
                 List<GameListCfg> gamelist = await Utility.FindGameListCfg(cfg.GameList);
                 foreach (GameListCfg game in gamelist)
                 {

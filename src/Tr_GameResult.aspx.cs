@@ -30,6 +30,14 @@ namespace houtai
             if (cfg == null) return;
             string plainText = Utility.AesDecryptBase64(x, cfg.AES_KEY, cfg.AES_IV);
             ReceiveData29 receiveData = JsonConvert.DeserializeObject<ReceiveData29>(plainText);
+            bool check = DateTime.Now.Subtract(Utility.FromUnixTime(receiveData.ts)).TotalSeconds > 30;
+            if (check)
+                check = await Utility.CheckTime();
+            if (check)
+            {
+                Response.Write(ResponseData29("9005", "Assertion(SAML) didnt pass the timestamp validation", null));
+                return;
+            }
             if (receiveData.action == 13)
             {
                 List<Object> listdata = new List<Object>();
@@ -43,7 +51,7 @@ namespace houtai
                                 new MySqlParameter("@EndTime",  receiveData.endtime)
                 };
                 string gameconn3 = await ServerConn(receiveData.parent);
-                int days = (int)endTime.Subtract(startTime).TotalDays + 1;
+                int days = (int)endTime.Date.Subtract(startTime.Date).TotalDays + 1;
                 List<string> modeTables = await Utility.GetModeTableList();
                 List<string> modeIds = await Utility.GetModeIdList();
                 Agent agent = await Utility.FindAgent(receiveData.parent);
@@ -70,7 +78,7 @@ namespace houtai
                                 {
                                     if (i == 0)
                                     {
-                                        nowSql = string.Format("select UserId,Time,TotalD,GetCoin,Bet,'{0}' as ModeName, Des,Multiple,BeginV,Mode,Type from {1},a_data1 where Time>='{2}' and a_data1.Id=UserId and a_data1.OpParent=@Parent", gtype, tableName, sT.ToString("yyyy-MM-dd HH:mm:ss"));
+                                        nowSql = string.Format("select UserId,Time,TotalD,GetCoin,Bet,'{0}' as ModeName, Des,Multiple,BeginV,Mode,Type from {1},a_data1 where Time>='{2}' and Time<='{3}' and a_data1.Id=UserId and a_data1.OpParent=@Parent", gtype, tableName, sT.ToString("yyyy-MM-dd HH:mm:ss"), eT.ToString("yyyy-MM-dd HH:mm:ss"));
                                     }
                                     else if (i == days - 1)
                                     {
@@ -143,7 +151,7 @@ namespace houtai
                             {
                                 if (i == 0)
                                 {
-                                    sql += string.Format("select    UserId,Time,TotalD,GetCoin,Bet,'{0}'  as ModeName, Des,Multiple,BeginV,Mode,Type    from {1},a_data1 where Time>='{2}' and a_data1.Id=UserId and a_data1.OpParent=@Parent", modeName, tableName, sT.ToString("yyyy-MM-dd HH:mm:ss"));
+                                    sql += string.Format("select    UserId,Time,TotalD,GetCoin,Bet,'{0}'  as ModeName, Des,Multiple,BeginV,Mode,Type    from {1},a_data1 where Time>='{2}' and Time<='{3}' and a_data1.Id=UserId and a_data1.OpParent=@Parent", modeName, tableName, sT.ToString("yyyy-MM-dd HH:mm:ss"), eT.ToString("yyyy-MM-dd HH:mm:ss"));
                                 }
                                 else if (i == days - 1)
                                 {
@@ -183,7 +191,7 @@ namespace houtai
                                     {
                                         GameAccount = row["UserId"],
                                         GameType = row["ModeName"],
-                                        GameDate = gameDate,
+                                        GameDate = row["Time"],
                                         SeqNo = SeqNo,
                                         BetAmount = -Convert.ToDecimal(row["Bet"]),
                                         WinAmount = row["GetCoin"],

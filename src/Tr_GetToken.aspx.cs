@@ -42,7 +42,8 @@ namespace houtai
         }
 
         /// <summary>
-        /// async void handler: an unknown dc or a failed decrypt throws with no JSON reply.
+        /// async void handler: an unknown dc ends with an empty body; a failed decrypt throws with no
+        /// JSON reply.
         /// </summary>
         protected async void Page_Load(object sender, EventArgs e)
         {
@@ -51,6 +52,7 @@ namespace houtai
             string x = data["x"];
 
             TransCfg cfg =await Utility.FindTransCfg(dc);
+            if (cfg == null) return;
             string plainText = Utility.AesDecryptBase64(x, cfg.AES_KEY, cfg.AES_IV);
             ReceiveData11 obj = JsonConvert.DeserializeObject<ReceiveData11>(plainText);
 
@@ -123,7 +125,7 @@ namespace houtai
                     {
                         // The "s=1" suffix marks the launch URL as taken during maintenance, and
                         // no login command is queued.
-                        Response.Write(ResponseData11(await Utility.GameUrl(obj.gType, countryCode)+ "&x=" + x + "&dc=" + dc + "&s=1", "0000", ""));
+                        Response.Write(ResponseData11(await Utility.GameUrl(obj.gType, countryCode)+ "&x=" + Uri.EscapeDataString(x) + "&dc=" + dc + "&s=1", "0000", ""));
                     }
                     else
                     {
@@ -143,7 +145,7 @@ namespace houtai
                                 ClassName = ClassName
                             }, commandTimeout: 10000);
                         }
-                        Response.Write(ResponseData11(await Utility.GameUrl(obj.gType, countryCode)+ "&x=" + x + "&dc=" + dc, "0000", ""));
+                        Response.Write(ResponseData11(await Utility.GameUrl(obj.gType, countryCode)+ "&x=" + Uri.EscapeDataString(x) + "&dc=" + dc, "0000", ""));
                     }
                     
                 }

@@ -44,7 +44,7 @@ namespace houtai
             {
                 List<object> Listdata = new List<object>();
                 Agent agent = await Utility.FindAgent(receiveData.parent);
-                if (agent.Dc != dc) return;
+                if (agent == null || agent.Dc != dc) return;
                 string coon = await ServerConn(receiveData.parent);
                 using (MySqlConnection conn = Utility.ObtainConn(coon))
                 {
@@ -67,7 +67,7 @@ namespace houtai
                             {
                                 gType = await Utility.GetModeType(row["NowMode"].ToString()),
                                 userIp = row["LastIp"],
-                                logintime = Convert.ToDateTime(row["LastLoginTime"]).ToString("yyyy-MM-dd hh:mm:ss"),
+                                logintime = Convert.ToDateTime(row["LastLoginTime"]).ToString("yyyy-MM-dd HH:mm:ss"),
                                 balance = row["Coin"]
                             }));
                             return;

@@ -29,6 +29,7 @@ namespace houtai
             string dc = data["dc"];
             string x = data["x"];
             TransCfg cfg = await Utility.FindTransCfg(dc);
+            if (cfg == null) return;
             string plainText = Utility.AesDecryptBase64(x, cfg.AES_KEY, cfg.AES_IV);
             ReceiveData58 receiveData = JsonConvert.DeserializeObject<ReceiveData58>(plainText);
             bool check = DateTime.Now.Subtract(Utility.FromUnixTime(receiveData.ts)).TotalSeconds > 30;
@@ -41,6 +42,8 @@ namespace houtai
             }
             if (receiveData.action == 10)
             {
+                Agent agent = await Utility.FindAgent(receiveData.parent);
+                if (agent == null || agent.Dc != dc) return;
                 Dictionary<string, string> param = new Dictionary<string, string>() { { "parent", receiveData.parent }, { "dc", dc } };
                 string sql = "";
                 string json = new JavaScriptSerializer().Serialize(param);

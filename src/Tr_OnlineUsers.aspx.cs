@@ -64,7 +64,7 @@ namespace houtai
             {
                 List<object> data13 = new List<object>();
                 Agent agent = await Utility.FindAgent(reve.parent);
-                if (agent.Dc != dc) return;
+                if (agent == null || agent.Dc != dc) return;
                 string coon = await ServerConn(reve.parent);
                 using (MySqlConnection conn = Utility.ObtainConn(coon))
                 {

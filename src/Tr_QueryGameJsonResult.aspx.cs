@@ -56,7 +56,7 @@ namespace houtai
                 new MySqlParameter("@OpParent",obj29.parent)
                 };
                 string gameconn3 = await ServerConn(obj29.parent);
-                int days = (int)endTime.Subtract(startTime).TotalDays + 1;
+                int days = (int)endTime.Date.Subtract(startTime.Date).TotalDays + 1;
                 List<string> modeTables = await Utility.GetModeTableList();
                 List<string> modeIds = await Utility.GetModeIdList();
                 Agent agent = await Utility.FindAgent(obj29.parent);
@@ -83,10 +83,10 @@ namespace houtai
                                 {
                                     if (i == 0)
                                     {
-                                        nowSql = string.Format("select UserId,Time,TotalD,GetCoin,Bet,'{0}' as gtype, Des,Multiple,BeginV,OpUID,TransferId,Type,Mode,'{1}' as j from {2},a_data1 where Time>='{3}' and a_data1.Id=UserId and a_data1.OpUID=@OpUID and a_data1.OpParent=@OpParent", gtype, j, tableName, sT.ToString("yyyy-MM-dd HH:mm:ss"));
+                                        nowSql = string.Format("select UserId,Time,TotalD,GetCoin,Bet,'{0}' as gtype, Des,Multiple,BeginV,OpUID,TransferId,Mode,Type,'{1}' as j from {2},a_data1 where Time>='{3}' and Time<='{4}' and a_data1.Id=UserId and a_data1.OpUID=@OpUID and a_data1.OpParent=@OpParent", gtype, j, tableName, sT.ToString("yyyy-MM-dd HH:mm:ss"), eT.ToString("yyyy-MM-dd HH:mm:ss"));
                                         if (obj29.uid == "0" || obj29.uid == "")
                                         {
-                                            nowSql = string.Format("select UserId,Time,TotalD,GetCoin,Bet,'{0}' as gtype, Des,Multiple,BeginV,OpUID,TransferId,Type,Mode,'{1}' as j from {2},a_data1 where Time>='{3}' and a_data1.Id=UserId  and a_data1.OpParent=@OpParent", gtype, j, tableName, sT.ToString("yyyy-MM-dd HH:mm:ss"));
+                                            nowSql = string.Format("select UserId,Time,TotalD,GetCoin,Bet,'{0}' as gtype, Des,Multiple,BeginV,OpUID,TransferId,Mode,Type,'{1}' as j from {2},a_data1 where Time>='{3}' and Time<='{4}' and a_data1.Id=UserId  and a_data1.OpParent=@OpParent", gtype, j, tableName, sT.ToString("yyyy-MM-dd HH:mm:ss"), eT.ToString("yyyy-MM-dd HH:mm:ss"));
                                         }
                                     }
                                     else if (i == (days - 1))
@@ -166,11 +166,11 @@ namespace houtai
                                 {
                                     if (obj29.uid != "0" && obj29.uid != "")
                                     {
-                                        sql += string.Format("select    UserId,Time,TotalD,GetCoin,Bet,'{0}'  as gtype, Des,Multiple,BeginV,OpUID,TransferId,Mode,Type,'{1}' as j     from {2},a_data1 where Time>='{3}' and a_data1.Id=UserId and  a_data1.OpUID=@OpUID and a_data1.OpParent=@OpParent", (int)gtype, i, tableName, sT.ToString("yyyy-MM-dd HH:mm:ss"));
+                                        sql += string.Format("select    UserId,Time,TotalD,GetCoin,Bet,'{0}'  as gtype, Des,Multiple,BeginV,OpUID,TransferId,Mode,Type,'{1}' as j     from {2},a_data1 where Time>='{3}' and Time<='{4}' and a_data1.Id=UserId and  a_data1.OpUID=@OpUID and a_data1.OpParent=@OpParent", (int)gtype, i, tableName, sT.ToString("yyyy-MM-dd HH:mm:ss"), eT.ToString("yyyy-MM-dd HH:mm:ss"));
                                     }
                                     else
                                     {
-                                        sql += string.Format("select    UserId,Time,TotalD,GetCoin,Bet,'{0}'  as gtype, Des,Multiple,BeginV,OpUID,TransferId,Mode,Type,'{1}' as j     from {2},a_data1 where Time>='{3}' and a_data1.Id=UserId  and a_data1.OpParent=@OpParent", (int)gtype, i, tableName, sT.ToString("yyyy-MM-dd HH:mm:ss"));
+                                        sql += string.Format("select    UserId,Time,TotalD,GetCoin,Bet,'{0}'  as gtype, Des,Multiple,BeginV,OpUID,TransferId,Mode,Type,'{1}' as j     from {2},a_data1 where Time>='{3}' and Time<='{4}' and a_data1.Id=UserId  and a_data1.OpParent=@OpParent", (int)gtype, i, tableName, sT.ToString("yyyy-MM-dd HH:mm:ss"), eT.ToString("yyyy-MM-dd HH:mm:ss"));
                                     }
                                 }
                                 else if (i == (days - 1))

@@ -28,6 +28,7 @@ namespace houtai
                 string dc = data["dc"];
                 string x = data["x"];
                 TransCfg cfg = await Utility.FindTransCfg(dc);
+                if (cfg == null) return;
                 string plainText = Utility.AesDecryptBase64(x, cfg.AES_KEY, cfg.AES_IV);
                 ReceiveData54 receiveData = JsonConvert.DeserializeObject<ReceiveData54>(plainText);
                 bool check = DateTime.Now.Subtract(Utility.FromUnixTime(receiveData.ts)).TotalSeconds > 30;
@@ -54,11 +55,11 @@ namespace houtai
                 {
                     if (Utility.IsTestServer())
                     {
-                        Response.Write(ResponseData54("0000", "", string.Format("https://api.test-host.example/GameLogForPeople.aspx?x={0}&dc={1}", x, dc)));
+                        Response.Write(ResponseData54("0000", "", string.Format("https://api.test-host.example/GameLogForPeople.aspx?x={0}&dc={1}", Uri.EscapeDataString(x), dc)));
                     }
                     else
                     {
-                        Response.Write(ResponseData54("0000", "", string.Format("https://api.live-host.example/GameLogForPeople.aspx?x={0}&dc={1}", x, dc)));
+                        Response.Write(ResponseData54("0000", "", string.Format("https://api.live-host.example/GameLogForPeople.aspx?x={0}&dc={1}", Uri.EscapeDataString(x), dc)));
                     }
                 }
             }

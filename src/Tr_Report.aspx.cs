@@ -29,6 +29,14 @@ namespace houtai
             if (cfg == null) return;
             string plainText = Utility.AesDecryptBase64(x, cfg.AES_KEY, cfg.AES_IV);
             ReceiveData21 receiveData = JsonConvert.DeserializeObject<ReceiveData21>(plainText);
+            bool check = DateTime.Now.Subtract(Utility.FromUnixTime(receiveData.ts)).TotalSeconds > 30;
+            if (check)
+                check = await Utility.CheckTime();
+            if (check)
+            {
+                Response.Write(ResponseData42("9005", "Assertion(SAML) didnt pass the timestamp validation", null));
+                return;
+            }
             if (receiveData.action == 42)
             {
                 Agent agent = await Utility.FindAgent(receiveData.parent);

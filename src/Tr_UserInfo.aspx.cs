@@ -41,8 +41,8 @@ namespace houtai
 
         /// <summary>
         /// async void handler: an exception after the first await is not caught by the page
-        /// pipeline, so a missing "dc" or "x" key or a null config ends the request without a JSON
-        /// reply.
+        /// pipeline, so a missing "dc" or "x" key ends the request without a JSON reply; an unknown
+        /// dc ends it with an empty body.
         /// </summary>
         protected async void Page_Load(object sender, EventArgs e)
         {
@@ -50,6 +50,7 @@ namespace houtai
             string dc = data["dc"];
             string x = data["x"];
             TransCfg cfg = await Utility.FindTransCfg(dc);
+            if (cfg == null) return;
             string plainText = Utility.AesDecryptBase64(x, cfg.AES_KEY, cfg.AES_IV);
             ReceiveData15 obj = JsonConvert.DeserializeObject<ReceiveData15>(plainText);
 

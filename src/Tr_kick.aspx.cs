@@ -28,6 +28,7 @@ namespace houtai
             string dc = data["dc"];
             string x = data["x"];
             TransCfg cfg = await Utility.FindTransCfg(dc);
+            if (cfg == null) return;
             string plainText = Utility.AesDecryptBase64(x, cfg.AES_KEY, cfg.AES_IV);
             ReceiveData17 receiveData = JsonConvert.DeserializeObject<ReceiveData17>(plainText);
             bool check = DateTime.Now.Subtract(Utility.FromUnixTime(receiveData.ts)).TotalSeconds > 30;
@@ -40,6 +41,8 @@ namespace houtai
             }
             if (receiveData.action == 4)
             {
+                Agent agent = await Utility.FindAgent(receiveData.parent);
+                if (agent == null || agent.Dc != dc) return;
                 Dictionary<string, string> param = new Dictionary<string, string>() { { "parent", receiveData.parent }, { "uid", receiveData.uid }, { "dc", dc }, { "IP", Utility.IPAddress } };
                 string sql = "";
                 string json = new JavaScriptSerializer().Serialize(param);

@@ -47,7 +47,7 @@ namespace houtai
             {
                 List<object> data55 = new List<object>();
                 Agent agent = await Utility.FindAgent(obj55.parent);
-                if (agent.Dc != dc) return;
+                if (agent == null || agent.Dc != dc) return;
                 using (MySqlConnection conn = Utility.ObtainConn(Utility._gameDbConn)) {
                     string sql = "select * from agent_addscore2 where orderid= @orderid and PaAccount=@PaAccount";
                     MySqlParameter[] ps = {

@@ -38,8 +38,8 @@ namespace houtai
         }
 
         /// <summary>
-        /// async void handler: failures after an await, such as an unknown parent agent, end the
-        /// request without a JSON reply.
+        /// async void handler: failures after an await, such as a failed decrypt, end the request
+        /// without a JSON reply.
         /// </summary>
         protected async void Page_Load(object sender, EventArgs e)
         {
@@ -70,7 +70,7 @@ namespace houtai
                 Agent agent = await Utility.FindAgent(obj.parent);
                 // The parent agent must belong to the calling dc; a mismatch ends the request with
                 // an empty body.
-                if (agent.Dc != dc)
+                if (agent == null || agent.Dc != dc)
                     return;
 
                 using (MySqlConnection conn = Utility.ObtainConn(Utility._gameDbConn))
