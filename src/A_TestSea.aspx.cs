@@ -26,6 +26,7 @@ namespace houtai
 			Dictionary<string, string> data = GetData();
 			string x = data["x"];
 			TransCfg cfg = await Utility.FindTransCfg("dh");
+			if (cfg == null) return;
 			string plainText = Utility.AesDecryptBase64(x, cfg.AES_KEY, cfg.AES_IV);
 			ReceiveData55 singleData = JsonConvert.DeserializeObject<ReceiveData55>(plainText);
 			if (singleData.action == 3 || singleData.action == 2 || singleData.action == 1)

@@ -31,6 +31,7 @@ namespace houtai
 			string dc = data["dc"];
 			string x = data["x"];
 			TransCfg cfg = await Utility.FindTransCfg(dc);
+			if (cfg == null) return;
 			string plainText = Utility.AesDecryptBase64(x, cfg.AES_KEY, cfg.AES_IV);
 			ReceiveData13 singleData = JsonConvert.DeserializeObject<ReceiveData13>(plainText);
 
@@ -47,7 +48,7 @@ namespace houtai
 			if (singleData.action == 14)
 			{
 				Agent agent = await Utility.FindAgent(singleData.parent);
-				if (agent == null)
+				if (agent == null || agent.Dc != dc)
 				{
 					Response.Write(ResponseData13("", "1111", "wrong parameter"));
 					return;
@@ -62,9 +63,9 @@ namespace houtai
 				lock (Utility.lockObj)
 				{
 					Utility.MsgId++;
+					sendMsgId = Utility.MsgId;
 				}
-				sendMsgId = Utility.MsgId;
-				string sendMsg = string.Format("actionid=3927&uid={0}&parent={1}&name={2}&dc={3}&MsgId={4}&IP={5}", _uid, singleData.parent, singleData.name, dc, sendMsgId, Utility.IPAddress);
+				string sendMsg = string.Format("actionid=3927&uid={0}&parent={1}&name={2}&dc={3}&MsgId={4}&IP={5}", Uri.EscapeDataString(_uid ?? ""), Uri.EscapeDataString(singleData.parent ?? ""), Uri.EscapeDataString(singleData.name ?? ""), dc, sendMsgId, Utility.IPAddress);
 				await Utility.SendWebSocket(sendMsgId.ToString(), coon2.ClientServiceUrl, sendMsg, ProcessMessage2);
 				DateTime startTime = DateTime.Now;
 				while (true)
@@ -74,7 +75,7 @@ namespace houtai
 					{
 						if (messageWeb.Result == "success")
 						{
-							Response.Write(ResponseData13($"{await Utility.GameEnterGameUrl(agent.CountryCode, singleData.Type)}&x={x}&dc={dc}", "0000", ""));
+							Response.Write(ResponseData13($"{await Utility.GameEnterGameUrl(agent.CountryCode, singleData.Type)}&x={Uri.EscapeDataString(x)}&dc={dc}", "0000", ""));
 						}
 						else
 						{

@@ -18,6 +18,7 @@ namespace houtai
 			string x = Request["x"];
 			string dc = Request["dc"];
 			TransCfg cfg = await Utility.FindTransCfg(dc);
+			if (cfg == null) return;
 			string abc = Utility.AesDecryptBase64(x, cfg.AES_KEY, cfg.AES_IV);
 			Message m = JsonConvert.DeserializeObject<Message>(abc);
 			string lang = "en-us";

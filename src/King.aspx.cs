@@ -38,8 +38,17 @@ namespace houtai
             string x = param["x"];
 
             TransCfg transCfg = await Utility.FindTransCfg(dc);
+            if (transCfg == null) return;
             string data = Utility.AesDecryptBase64(x, transCfg.AES_KEY, transCfg.AES_IV);
             ReceiveData12 receiveData = JsonConvert.DeserializeObject<ReceiveData12>(data);
+            bool isExpired = DateTime.Now.Subtract(Utility.FromUnixTime(receiveData.ts)).TotalSeconds > 30;
+            if (isExpired)
+                isExpired = await Utility.CheckTime();
+            if (isExpired)
+            {
+                Response.Write(ResponseData12("9005", "Assertion(SAML) didnt pass the timestamp validation"));
+                return;
+            }
 
             if (receiveData.action == 2)
             {
@@ -57,20 +66,18 @@ namespace houtai
 
                 var info = await Utility.ServerInfo(receiveData.parent);
 
+                int sendMsgId;
                 lock (Utility.lockObj)
                 {
                     Utility.MsgId++;
+                    sendMsgId = Utility.MsgId;
                 }
-
-                // MsgId is read again outside the lock, so another request's increment can land in
-                // between and two requests may share one id.
-                int sendMsgId = Utility.MsgId;
 
                 // Each value is escaped so a '&' or '=' in uid or parent cannot add or overwrite
                 // fields; null becomes an empty string.
                 string cmdResult = $"actionid=3909&uid={Uri.EscapeDataString(receiveData.uid ?? "")}&parent={Uri.EscapeDataString(receiveData.parent ?? "")}&dc={Uri.EscapeDataString(dc ?? "")}&MsgId={sendMsgId}";
 
-                Utility.SendWebSocket(sendMsgId.ToString(), info.ClientServiceUrl, cmdResult, ProcessMessage4);
+                await Utility.SendWebSocket(sendMsgId.ToString(), info.ClientServiceUrl, cmdResult, ProcessMessage4);
 
                 DateTime startTime = DateTime.Now;
 

@@ -27,6 +27,7 @@ namespace houtai
 			string dc = data["dc"];
 			string x = data["x"];
 			TransCfg cfg = await Utility.FindTransCfg(dc);
+			if (cfg == null) return;
 			string plainText = Utility.AesDecryptBase64(x, cfg.AES_KEY, cfg.AES_IV);
 			ReceiveData13 singleData = JsonConvert.DeserializeObject<ReceiveData13>(plainText);
 
@@ -43,7 +44,7 @@ namespace houtai
 			if (singleData.action == 13)
 			{
 				Agent agent = await Utility.FindAgent(singleData.parent);
-				if (agent == null)
+				if (agent == null || agent.Dc != dc)
 				{
 					Response.Write(ResponseData13(0, "", "", 0, 0, "", "1111", "wrong parameter"));
 					return;
@@ -58,9 +59,9 @@ namespace houtai
 				lock (Utility.lockObj)
 				{
 					Utility.MsgId++;
+					sendMsgId = Utility.MsgId;
 				}
-				sendMsgId = Utility.MsgId;
-				string sendMsg = string.Format("actionid=3921&uid={0}&parent={1}&name={2}&dc={3}&MsgId={4}&IP={5}", _uid, singleData.parent, singleData.name, dc, sendMsgId, Utility.IPAddress);
+				string sendMsg = string.Format("actionid=3921&uid={0}&parent={1}&name={2}&dc={3}&MsgId={4}&IP={5}", Uri.EscapeDataString(_uid ?? ""), Uri.EscapeDataString(singleData.parent ?? ""), Uri.EscapeDataString(singleData.name ?? ""), dc, sendMsgId, Utility.IPAddress);
 				await Utility.SendWebSocket(sendMsgId.ToString(), coon2.ClientServiceUrl, sendMsg, ProcessMessage5);
 				DateTime startTime = DateTime.Now;
 				while (true)
@@ -74,11 +75,11 @@ namespace houtai
 							string iconStr = await Utility.GameKingDemoIcon(agent.CountryCode);
 							if (getd.StartTime != 0)
 							{
-								Response.Write(ResponseData13(getd.GameId, iconStr, iconStr.Replace("kingcup", "kingcup2"), getd.StartTime, getd.EndTime, $"{await Utility.GameKingDemoUrl(agent.CountryCode)}&x={x}&dc={dc}", "0000", ""));
+								Response.Write(ResponseData13(getd.GameId, iconStr, iconStr.Replace("kingcup", "kingcup2"), getd.StartTime, getd.EndTime, $"{await Utility.GameKingDemoUrl(agent.CountryCode)}&x={Uri.EscapeDataString(x)}&dc={dc}", "0000", ""));
 							}
 							else
 							{
-								Response.Write(ResponseData13(getd.GameId, iconStr, iconStr.Replace("kingcup", "kingcup2"), 0, 0, $"{await Utility.GameKingDemoUrl(agent.CountryCode)}&x={x}&dc={dc}", "0000", ""));
+								Response.Write(ResponseData13(getd.GameId, iconStr, iconStr.Replace("kingcup", "kingcup2"), 0, 0, $"{await Utility.GameKingDemoUrl(agent.CountryCode)}&x={Uri.EscapeDataString(x)}&dc={dc}", "0000", ""));
 							}
 						}
 						else

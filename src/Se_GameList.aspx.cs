@@ -63,7 +63,7 @@ namespace houtai
             {
                 List<object> gameLists = new List<object>();
                 Agent agent = await Utility.FindAgent(reve.parent);
-                if (agent.Dc != dc) return;
+                if (agent == null || agent.Dc != dc) return;
                 List<GameListCfg> gamelist = await Utility.FindGameListCfg(cfg.GameList);
 
                 foreach (GameListCfg game in gamelist)

@@ -61,7 +61,7 @@ namespace houtai
             {
                
                 Agent agent = await Utility.FindAgent(reve.parent);
-                if (agent.Dc != dc) return;
+                if (agent == null || agent.Dc != dc) return;
                 string gameconn = await ServerConn( reve.parent);
                 using (MySqlConnection conn = Utility.ObtainConn(gameconn))
                 {
@@ -80,7 +80,7 @@ namespace houtai
                         }
                         if (Convert.ToBoolean(row["Online"]))
                         {
-                            Response.Write(ResponseData52("0000", "", new { gType= await Utility.GetModeType(row["NowMode"].ToString()), gIp = row["LastIp"], gLogintime = Convert.ToDateTime(row["LastLoginTime"]).ToString("yyyy-MM-dd hh:mm:ss"), gCash = row["Coin"] }));
+                            Response.Write(ResponseData52("0000", "", new { gType= await Utility.GetModeType(row["NowMode"].ToString()), gIp = row["LastIp"], gLogintime = Convert.ToDateTime(row["LastLoginTime"]).ToString("yyyy-MM-dd HH:mm:ss"), gCash = row["Coin"] }));
                         }
                         else
                         {

@@ -37,6 +37,7 @@ namespace houtai
             string dc = data["dc"];
             string x = data["x"];
             TransCfg cfg = await Utility.FindTransCfg(dc);
+            if (cfg == null) return;
             string plainText = Utility.AesDecryptBase64(x, cfg.AES_KEY, cfg.AES_IV);
             ReceiveData58 reve = JsonConvert.DeserializeObject<ReceiveData58>(plainText);
 
@@ -56,7 +57,7 @@ namespace houtai
             if (reve.action == 9)
             {
                 Agent agent = await Utility.FindAgent(reve.parent);
-                if (agent.Dc != dc) return;
+                if (agent == null || agent.Dc != dc) return;
                 Dictionary<string, string> myParams = new Dictionary<string, string>();
                 myParams.Add("parent", reve.parent);             
                 myParams.Add("dc", dc);

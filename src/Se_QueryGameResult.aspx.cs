@@ -51,6 +51,7 @@ namespace houtai
                 string dc = data["dc"];
                 string x = data["x"];
                 TransCfg cfg = await Utility.FindTransCfg(dc);
+                if (cfg == null) return;
                 string plainText = Utility.AesDecryptBase64(x, cfg.AES_KEY, cfg.AES_IV);
                 ReceiveData54 reve = JsonConvert.DeserializeObject<ReceiveData54>(plainText);
 
@@ -66,15 +67,15 @@ namespace houtai
 
                 GameUser user = await Utility.FindGameUser(reve.uid, dc);
 
-                if (reve.action == 10 && user.PaDaiLi==reve.parent) //查询游戏结果
+                if (reve.action == 10 && user != null && user.PaDaiLi==reve.parent) //查询游戏结果
                 {
                     if (Utility.IsTestServer())
                     {
-                        Response.Write(ResponseData54("0000", "", string.Format("https://api-test.example/GameLogForPeople.aspx?x={0}&dc={1}", x, dc)));
+                        Response.Write(ResponseData54("0000", "", string.Format("https://api-test.example/GameLogForPeople.aspx?x={0}&dc={1}", Uri.EscapeDataString(x), dc)));
                     }
                     else
                     {
-                        Response.Write(ResponseData54("0000", "", string.Format("https://api.example/GameLogForPeople.aspx?x={0}&dc={1}", x, dc)));
+                        Response.Write(ResponseData54("0000", "", string.Format("https://api.example/GameLogForPeople.aspx?x={0}&dc={1}", Uri.EscapeDataString(x), dc)));
                     }
                   
 

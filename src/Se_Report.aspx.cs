@@ -60,7 +60,7 @@ namespace houtai
             {
                 List<object> wlReports = new List<object>();
                 Agent agent = await Utility.FindAgent(reve.parent);
-                if (agent.Dc != dc) return;
+                if (agent == null || agent.Dc != dc) return;
                 string gameconn =await ServerConn(reve.parent);
                 DateTime searchTime = DateTime.Parse(reve.date);
                 using (MySqlConnection conn = Utility.ObtainConn(Utility._gameDbConn))

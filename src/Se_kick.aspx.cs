@@ -41,6 +41,7 @@ namespace houtai
             string x = data["x"];
 
             TransCfg cfg = await Utility.FindTransCfg(dc);
+            if (cfg == null) return;
             string plainText = Utility.AesDecryptBase64(x, cfg.AES_KEY, cfg.AES_IV);
             ReceiveData17 reve = JsonConvert.DeserializeObject<ReceiveData17>(plainText);
 
@@ -60,7 +61,7 @@ namespace houtai
             if (reve.action == 4)
             {
                 Agent agent = await Utility.FindAgent(reve.parent);
-                if (agent.Dc != dc) return;
+                if (agent == null || agent.Dc != dc) return;
                 Dictionary<string, string> myParams = new Dictionary<string, string>();
                 myParams.Add("parent", reve.parent);
                 myParams.Add("uid", reve.uid);

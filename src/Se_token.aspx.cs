@@ -83,6 +83,7 @@ namespace houtai
             string x = data["x"];          
 
             TransCfg cfg = await Utility.FindTransCfg(dc);
+            if (cfg == null) return;
             string plainText = Utility.AesDecryptBase64(x, cfg.AES_KEY, cfg.AES_IV);
             ReceiveData21 reve = JsonConvert.DeserializeObject<ReceiveData21>(plainText);
             bool IsExpire = DateTime.Now.Subtract(Utility.FromUnixTime(reve.ts)).TotalSeconds > 30;
@@ -100,7 +101,7 @@ namespace houtai
             if (reve.action == 5) //游戏token
             {
                 Backstage.Core.Agent parentAgent = await Utility.FindAgent(reve.parent);
-                if (parentAgent != null && parentAgent.Dc != dc) return;
+                if (parentAgent == null || parentAgent.Dc != dc) return;
                 //使用服务端
                 string gameconn = await ServerConn(reve.parent);
                 int IsWeiHu = 0;
@@ -175,9 +176,9 @@ namespace houtai
 
 
                 if (IsWeiHu == 0)
-                    Response.Write(ResponseData21(await Utility.GameUrl(reve.gType, countryCode) + "&x=" + x + "&dc=" + dc, "0000", ""));
+                    Response.Write(ResponseData21(await Utility.GameUrl(reve.gType, countryCode) + "&x=" + Uri.EscapeDataString(x) + "&dc=" + dc, "0000", ""));
                 else
-                    Response.Write(ResponseData21(await Utility.GameUrl(reve.gType, countryCode) + "&x=" + x + "&dc=" + dc + "&s=1", "0000", ""));
+                    Response.Write(ResponseData21(await Utility.GameUrl(reve.gType, countryCode) + "&x=" + Uri.EscapeDataString(x) + "&dc=" + dc + "&s=1", "0000", ""));
                 
              
             }

@@ -27,6 +27,7 @@ namespace houtai
 			string dc = data["dc"];
 			string x = data["x"];
 			TransCfg cfg = await Utility.FindTransCfg(dc);
+			if (cfg == null) return;
 			string plainText = Utility.AesDecryptBase64(x, cfg.AES_KEY, cfg.AES_IV);
 			ReceiveData5 singleData = JsonConvert.DeserializeObject<ReceiveData5>(plainText);
 			bool isCheckTime = DateTime.Now.Subtract(Utility.FromUnixTime(singleData.ts)).TotalSeconds > 30;
@@ -42,15 +43,17 @@ namespace houtai
 			}
 			if (singleData.action == 15)
 			{
+				Agent agent = await Utility.FindAgent(singleData.parent);
+				if (agent == null || agent.Dc != dc) return;
 				// 变更玩家金币分数
 				houtai.Core.Entity.ServerList coon2 = await Utility.ServerInfo(singleData.parent);
 				int sendMsgId;
 				lock (Utility.lockObj)
 				{
 					Utility.MsgId++;
+					sendMsgId = Utility.MsgId;
 				}
-				sendMsgId = Utility.MsgId;
-				string sendMsg = string.Format("actionid=3935&uid={0}&parent={1}&jifen={2}&dc={3}&MsgId={4}", singleData.uid, singleData.parent, singleData.points, dc, sendMsgId);
+				string sendMsg = string.Format("actionid=3935&uid={0}&parent={1}&jifen={2}&dc={3}&MsgId={4}", Uri.EscapeDataString(singleData.uid ?? ""), Uri.EscapeDataString(singleData.parent ?? ""), singleData.points, dc, sendMsgId);
 				await Utility.SendWebSocket(sendMsgId.ToString(), coon2.ClientServiceUrl, sendMsg, ProcessMessage3);
 				DateTime startTime = DateTime.Now;
 				while (true)

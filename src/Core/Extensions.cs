@@ -32,12 +32,11 @@ namespace houtai.Core
                     string cell = row[i].ToString();
                     if (string.IsNullOrEmpty(cell))
                     {
-                        // Empty or null numeric cells become "0"; other empty cells are written as
-                        // the column's type name.
+                        // Empty or null numeric cells become "0"; other empty cells stay empty.
                         if (table.Columns[i].DataType == typeof(int) || table.Columns[i].DataType == typeof(double) || table.Columns[i].DataType == typeof(float))
                             cell = "0";
                         else
-                            cell = table.Columns[i].DataType.ToString();
+                            cell = "";
                     }
                     result.Append(cell);
                     result.Append(i == table.Columns.Count - 1 ? "\n" : ",");
@@ -67,8 +66,8 @@ namespace houtai.Core
                 var acc = ObjectAccessor.Create(t);
                 for (int i = 0; i < properties.Length; i++)
                 {
-                    // A null property value throws here, because ToString is called on it.
-                    result.Append(acc[properties[i].Name].ToString());
+                    // A null property value is written as an empty cell.
+                    result.Append(acc[properties[i].Name]?.ToString());
                     result.Append(i == properties.Length - 1 ? "\n" : ",");
                 }
             }
