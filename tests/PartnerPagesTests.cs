@@ -42,6 +42,7 @@ namespace Tests
             Assert.Equal(2, (int)reply["data"]["gType"]);
             Assert.Equal("10.1.2.3", (string)reply["data"]["gIp"]);
             Assert.Equal(500m, (decimal)reply["data"]["gCash"]);
+            Assert.Equal("2020-01-05 13:30:00", (string)reply["data"]["gLogintime"]);
         }
 
         [Fact]
@@ -49,6 +50,8 @@ namespace Tests
         {
             JObject reply = Site.Json("Tr_InGame", "dh", new { action = 7, parent = "agent1", uid = "p2" });
             Assert.Equal("7505", (string)reply["status"]);
+            JObject playing = Site.Json("Tr_InGame", "dh", new { action = 7, parent = "agent1", uid = "p1" });
+            Assert.Equal("2020-01-05 13:30:00", (string)playing["data"]["logintime"]);
         }
 
         [Fact]
@@ -62,15 +65,26 @@ namespace Tests
             Assert.Equal("0000", (string)Site.Json("Se_KickDownlineUsers", "dh", new { action = 9, parent = "agent1" })["status"]);
             Assert.Equal("0000", (string)Site.Json("Tr_KickDownlineUsers", "dh", new { action = 10, parent = "agent1" })["status"]);
             Assert.Equal("2", Commands("Se_OutUsers", "agent1"));
+            Assert.Equal("", Site.Get("Tr_kick", "dc2", new { action = 4, parent = "agent1", uid = "kick3" }));
+            Assert.Equal("", Site.Get("Tr_KickDownlineUsers", "dc2", new { action = 10, parent = "agent1" }));
+            Assert.Equal("", Site.Get("Tr_KickDownlineUsers", "nope", new { action = 10, parent = "agent1" }));
+            Assert.Equal("", Site.Get("Se_kick", "dh", new { action = 4, parent = "nobody", uid = "kick4" }));
+            Assert.Equal("0", Commands("Seam_OutUser", "kick3"));
+            Assert.Equal("2", Commands("Se_OutUsers", "agent1"));
         }
 
         [Fact]
         public void Query_game_result_pages_give_the_game_log_url()
         {
-            JObject se = Site.Json("Se_QueryGameResult", "dh", new { action = 10, parent = "agent1", uid = "p1" });
+            object seRequest = Site.WithPlus("dh", ts => new { action = 10, parent = "agent1", uid = "p1", ts });
+            JObject se = Site.Json("Se_QueryGameResult", "dh", seRequest);
             Assert.Matches(@"/GameLogForPeople\.aspx\?x=.+&dc=dh$", (string)se["data"]);
-            JObject tr = Site.Json("Tr_QueryGameResult", "dh", new { action = 8, parent = "agent1", uid = "p1" });
+            Site.AssertCarriesX((string)se["data"], "dh", seRequest);
+            object trRequest = Site.WithPlus("dh", ts => new { action = 8, parent = "agent1", uid = "p1", ts });
+            JObject tr = Site.Json("Tr_QueryGameResult", "dh", trRequest);
             Assert.Matches(@"/GameLogForPeople\.aspx\?x=.+&dc=dh$", (string)tr["path"]);
+            Site.AssertCarriesX((string)tr["path"], "dh", trRequest);
+            Assert.Equal("", Site.Get("Se_QueryGameResult", "dh", new { action = 10, parent = "agent1", uid = "nobody" }));
             Assert.Equal("", Site.Get("Tr_QueryGameResult", "dh", new { action = 8, parent = "agent2", uid = "p1" }));
         }
 
@@ -85,20 +99,25 @@ namespace Tests
             Assert.Equal(new[] { -40m, 27.5m, -12.5m, 7m }, new[] { "ValidBet", "TotalBet", "WL", "GameCount" }.Select(k => (decimal)t1[k]));
             JObject trPast = Site.Json("Tr_Report", "dh", new { action = 42, parent = "agent1", date = "2020-01-01" });
             Assert.Equal(-30m, (decimal)trPast["data"].Single(o => (string)o["Account"] == "p1")["WL"]);
+            Assert.Equal("9005", (string)Site.Json("Tr_Report", "dh", new { action = 42, parent = "agent1", date = "2020-01-01", ts = Site.Now - 31 })["status"]);
         }
 
         [Fact]
         public void Launch_pages_queue_the_login_and_mark_maintenance()
         {
-            JObject se = Site.Json("Se_token", "dh", new { action = 5, parent = "agent1", uid = "p1", gType = "2", balance = 10 });
+            object seRequest = Site.WithPlus("dh", ts => new { action = 5, parent = "agent1", uid = "p1", gType = "2", balance = 10, ts });
+            JObject se = Site.Json("Se_token", "dh", seRequest);
+            Site.AssertCarriesX((string)se["path"], "dh", seRequest);
             Assert.Equal("http://127.0.0.1:8080/game/index.html?gType=2&c=01&x=", ((string)se["path"]).Split(new[] { "x=" }, 2, StringSplitOptions.None)[0] + "x=");
             Assert.EndsWith("&dc=dh", (string)se["path"]);
             Assert.Equal("1", Commands("Seam_login", "p1"));
             // p2 does not ignore maintenance, which game 2 is under.
             Assert.EndsWith("&dc=dh&s=1", (string)Site.Json("Se_token", "dh", new { action = 5, parent = "agent1", uid = "p2", gType = "2" })["path"]);
 
-            JObject tr = Site.Json("Tr_GetToken", "dh", new { action = 1, uid = "p2", gType = "1" });
+            object trRequest = Site.WithPlus("dh", ts => new { action = 1, uid = "p2", gType = "1", ts });
+            JObject tr = Site.Json("Tr_GetToken", "dh", trRequest);
             Assert.StartsWith("http://127.0.0.1:8080/game/index.html?gType=1&c=02&x=", (string)tr["path"]);
+            Site.AssertCarriesX((string)tr["path"], "dh", trRequest);
             Assert.Equal("1", Commands("Tr_GetToken", "p2"));
             Assert.EndsWith("&dc=dh", (string)Site.Json("Tr_GetToken", "dh", new { action = 1, uid = "p1", gType = "2" })["path"]);
             Assert.EndsWith("&s=1", (string)Site.Json("Tr_GetToken", "dh", new { action = 1, uid = "p2", gType = "2" })["path"]);
@@ -136,6 +155,7 @@ namespace Tests
         [Fact]
         public void Tr_GameResult_gives_all_modes_or_one()
         {
+            string[] details(int gTypes, string starttime, string endtime) => Site.Json("Tr_GameResult", "dh", new { action = 13, parent = "agent1", starttime, endtime, gTypes })["data"].Select(o => (string)o["ResultDetail"]).ToArray();
             object request(int gTypes) => new { action = 13, parent = "agent1", starttime = DateTime.Now.AddDays(-2).ToString("yyyy-MM-dd 00:00:00"), endtime = DateTime.Now.ToString("yyyy-MM-dd 23:59:59"), gTypes };
             JObject all = Site.Json("Tr_GameResult", "dh", request(0));
             Assert.Equal(new[] { "lose", "fish", "win" }, all["data"].Select(o => (string)o["ResultDetail"]));
@@ -143,6 +163,12 @@ namespace Tests
             JObject fish = Site.Json("Tr_GameResult", "dh", request(2));
             Assert.Equal(new[] { "fish" }, fish["data"].Select(o => (string)o["ResultDetail"]));
             Assert.Equal("2", (string)fish["data"][0]["GameType"]);
+            Assert.Equal((string)all["data"][1]["GameDate"], (string)fish["data"][0]["GameDate"]);
+            string beforeLose = Site.TimeOf("slot" + Site.Today, "lose", -1);
+            Assert.Equal(new[] { "fish" }, details(0, DateTime.Now.ToString("yyyy-MM-dd 00:00:00"), beforeLose));
+            Assert.Empty(details(1, DateTime.Now.ToString("yyyy-MM-dd 00:00:00"), beforeLose));
+            Assert.Equal(new[] { "lose", "fish" }, details(0, DateTime.Now.AddDays(-1).ToString("yyyy-MM-dd 23:59:59"), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
+            Assert.Equal("9005", (string)Site.Json("Tr_GameResult", "dh", new { action = 13, parent = "agent1", ts = Site.Now - 31 })["status"]);
         }
 
         [Fact]
@@ -154,6 +180,13 @@ namespace Tests
             Assert.Equal(-10m, (decimal)p1["data"][1]["Bet"]);
             JObject slot = Site.Json("Tr_QueryGameJsonResult", "dh", request("", 1));
             Assert.Equal(new[] { "p2", "p1" }, slot["data"].Select(o => (string)o["OpUID"]));
+            string[] players(string uid, int gtype, string starttime, string endtime) => Site.Json("Tr_QueryGameJsonResult", "dh", new { action = 12, parent = "agent1", uid, lang = "en", gtype, starttime, endtime })["data"].Select(o => (string)o["OpUID"]).ToArray();
+            string beforeLose = Site.TimeOf("slot" + Site.Today, "lose", -1);
+            Assert.Equal(new[] { "p1" }, players("", 0, DateTime.Now.ToString("yyyy-MM-dd 00:00:00"), beforeLose));
+            Assert.Empty(players("", 1, DateTime.Now.ToString("yyyy-MM-dd 00:00:00"), beforeLose));
+            Assert.Equal(new[] { "p1" }, players("p1", 0, DateTime.Now.AddDays(-1).ToString("yyyy-MM-dd 23:59:59"), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
+            JObject free = Site.Json("Tr_QueryGameJsonResult", "dc2", new { action = 12, parent = "agent2", uid = "q1", lang = "en", gtype = 0, starttime = DateTime.Now.AddDays(-1).ToString("yyyy-MM-dd 00:00:00"), endtime = DateTime.Now.ToString("yyyy-MM-dd 23:59:59") });
+            Assert.Equal("Free:5", free["data"][0]["ModeName"] + ":" + free["data"][0]["Rwards"]);
         }
 
         [Fact]
