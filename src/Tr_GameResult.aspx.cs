@@ -42,7 +42,6 @@ namespace houtai
             {
                 List<Object> listdata = new List<Object>();
                 string SeqNo = "";
-                string gameDate = "";
                 string PlayerIp = "";
                 DateTime startTime = DateTime.Parse(receiveData.starttime);
                 DateTime endTime = DateTime.Parse(receiveData.endtime);
